@@ -7,7 +7,7 @@ namespace LayoutNodeExporter
 {
     class MiloToData
     {
-        private string exportPath = @"X:\gta5_dlc\mpPacks\mpApartment\build\dev\common\data\";
+        private string exportPath = Environment.GetEnvironmentVariable("LAYOUT_EXPORT_PATH") ?? @"X:\gta5_dlc\mpPacks\mpApartment\build\dev\common\data\";
 
         private xmlUtil x_export;
         

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
@@ -13,13 +15,13 @@ namespace LayoutNodeExporter
         /// <summary>
         /// path to the highest-most rsRef has layout dependencies
         /// </summary>
-        private string rsRefList = @"X:\gta5_dlc\mpPacks\mpApartment\assets\interiors\layout\rsrRefs.xml"; // interiors scope _rsRefs.xml
+        private string rsRefList = Environment.GetEnvironmentVariable("LAYOUT_RSREFS") ?? @"X:\gta5_dlc\mpPacks\mpApartment\assets\interiors\layout\rsrRefs.xml"; // interiors scope _rsRefs.xml
 
 
         /// <summary>
         /// path to the dynamic lists - although none are dynamic
         /// </summary>
-        private string dynamicLists = @"X:\gta5_dlc\mpPacks\mpApartment\assets\interiors\layout\dynamic_lists.xml";
+        private string dynamicLists = Environment.GetEnvironmentVariable("LAYOUT_DYNAMIC_LISTS") ?? @"X:\gta5_dlc\mpPacks\mpApartment\assets\interiors\layout\dynamic_lists.xml";
 
         /// <summary>
         /// .1az_01.xml
@@ -82,97 +84,7 @@ namespace LayoutNodeExporter
                 MiloRoom mr = new MiloRoom();
                 mr.Name = room_xe.GetAttribute("name");
 
-                foreach (XmlElement ln_xe in room_xe.SelectNodes("LayoutNodeList/LayoutNode"))
-                {
-                    LayoutNode ln = new LayoutNode();
-                    
-                    // Name, Translation, Rotation and Purchasable are required; a missing one
-                    // throws and stops the whole run.
-                    ln.Name = ln_xe.SelectSingleNode("Name").InnerText;
-
-                    XmlElement translation_xe = ln_xe.SelectSingleNode("Translation") as XmlElement;
-                    ln.Translation.set_string(
-                        translation_xe.GetAttribute("x"),
-                        translation_xe.GetAttribute("y"),
-                        translation_xe.GetAttribute("z"));
-
-                    XmlElement rotation_xe = ln_xe.SelectSingleNode("Rotation") as XmlElement;
-                    ln.Rotation.set_string(
-                        rotation_xe.GetAttribute("x"),
-                        rotation_xe.GetAttribute("y"),
-                        rotation_xe.GetAttribute("z"));
-
-                    // bool.Parse accepts only "True" or "False", case-insensitively; anything else
-                    // throws.
-                    ln.Purchasable = bool.Parse(ln_xe.SelectSingleNode("Purchasable").Attributes["value"].Value);
-
-                    mr.LayoutNodes.Add(ln);
-
-                    // Get LayoutNode's group, which is only one "dynamic_list"
-                    XmlElement Group_list_dynamic_xe = ln_xe.SelectSingleNode("GroupList/DynamicList") as XmlElement;
-                    if (Group_list_dynamic_xe != null)
-                    {
-                        string _name_list = Group_list_dynamic_xe.GetAttribute("guid");
-
-                        // find dynamic list in rsRef assoc
-                        XmlElement dynamic_list = xDoc_dList.DocumentElement.SelectSingleNode("DynamicList[@guid=\"" + _name_list + "\"]") as XmlElement;
-                        if (dynamic_list != null)
-                        {
-                            foreach (XmlElement dl_rr_xe in dynamic_list.SelectNodes("RsRef"))
-                            {
-                                // find rsRef in low level
-                                XmlElement rsRef_dlc_xe = xDoc_rsRef.DocumentElement.SelectSingleNode("File/RsRef[@name=\"" + dl_rr_xe.GetAttribute("name") + "\"]") as XmlElement;
-                                if (rsRef_dlc_xe != null)
-                                {
-
-                                    //
-                                    // Group
-                                    //
-                                    // make group using name of dynamic list reference
-                                    // which lets us create more than one rsRef to the same group
-                                    Group group = new Group();
-                                    group.Name = dl_rr_xe.GetAttribute("name") + "_G";
-                                    group.setID(group.Name + ln.Name);
-                                    ln.Groups.Add(group);
-
-                                    //
-                                    // RsRef
-                                    //
-                                    RsRef rr = new RsRef();
-                                    rr.Name = dl_rr_xe.GetAttribute("name");
-
-                                    // bounds
-                                    XmlElement bounds_min_xe = rsRef_dlc_xe.SelectSingleNode("Bounds/Min") as XmlElement;
-                                    XmlElement bounds_max_xe = rsRef_dlc_xe.SelectSingleNode("Bounds/Max") as XmlElement;
-
-                                    rr.BB.Min.set_string(
-                                        bounds_min_xe.GetAttribute("x"),
-                                        bounds_min_xe.GetAttribute("y"),
-                                        bounds_min_xe.GetAttribute("z"));
-
-                                    rr.BB.Max.set_string(
-                                        bounds_max_xe.GetAttribute("x"),
-                                        bounds_max_xe.GetAttribute("y"),
-                                        bounds_max_xe.GetAttribute("z"));
-
-
-                                    // Rotation is never read here, so these refs keep a zero
-                                    // rotation and only their translation decides whether a
-                                    // TRANSFORM node is emitted.
-                                    XmlElement rsref_tranlation_xe = rsRef_dlc_xe.SelectSingleNode("Translation") as XmlElement;
-                                    rr.Translation.set_string(
-                                        rsref_tranlation_xe.GetAttribute("x"),
-                                        rsref_tranlation_xe.GetAttribute("y"),
-                                        rsref_tranlation_xe.GetAttribute("z"));
-
-                                    group.RsRefs.Add(rr);
-                                }
-                            }
-                        }
-
-                    }
-
-                }
+                ObjectifyLayoutNodes(room_xe, mr.LayoutNodes);
 
                 // skip rooms without LayoutNodes
                 if (mr.LayoutNodes.Count != 0)
@@ -184,6 +96,108 @@ namespace LayoutNodeExporter
 
 
             return milo;
+        }
+
+        /// <summary>
+        /// Reads the LayoutNodeList/LayoutNode elements under parent_xe, a room or an RsRef of the
+        /// rsRefs file, into layoutNodes.
+        /// </summary>
+        private void ObjectifyLayoutNodes(XmlElement parent_xe, List<LayoutNode> layoutNodes)
+        {
+            foreach (XmlElement ln_xe in parent_xe.SelectNodes("LayoutNodeList/LayoutNode"))
+            {
+                LayoutNode ln = new LayoutNode();
+                
+                // Name, Translation, Rotation and Purchasable are required; a missing one
+                // throws and stops the whole run.
+                ln.Name = ln_xe.SelectSingleNode("Name").InnerText;
+
+                XmlElement translation_xe = ln_xe.SelectSingleNode("Translation") as XmlElement;
+                ln.Translation.set_string(
+                    translation_xe.GetAttribute("x"),
+                    translation_xe.GetAttribute("y"),
+                    translation_xe.GetAttribute("z"));
+
+                XmlElement rotation_xe = ln_xe.SelectSingleNode("Rotation") as XmlElement;
+                ln.Rotation.set_string(
+                    rotation_xe.GetAttribute("x"),
+                    rotation_xe.GetAttribute("y"),
+                    rotation_xe.GetAttribute("z"));
+
+                // bool.Parse accepts only "True" or "False", case-insensitively; anything else
+                // throws.
+                ln.Purchasable = bool.Parse(ln_xe.SelectSingleNode("Purchasable").Attributes["value"].Value);
+
+                layoutNodes.Add(ln);
+
+                // Get LayoutNode's group, which is only one "dynamic_list"
+                XmlElement Group_list_dynamic_xe = ln_xe.SelectSingleNode("GroupList/DynamicList") as XmlElement;
+                if (Group_list_dynamic_xe != null)
+                {
+                    string _name_list = Group_list_dynamic_xe.GetAttribute("guid");
+
+                    // find dynamic list in rsRef assoc
+                    XmlElement dynamic_list = xDoc_dList.DocumentElement.SelectSingleNode("DynamicList[@guid=\"" + _name_list + "\"]") as XmlElement;
+                    if (dynamic_list != null)
+                    {
+                        foreach (XmlElement dl_rr_xe in dynamic_list.SelectNodes("RsRef"))
+                        {
+                            // find rsRef in low level
+                            XmlElement rsRef_dlc_xe = xDoc_rsRef.DocumentElement.SelectSingleNode("File/RsRef[@name=\"" + dl_rr_xe.GetAttribute("name") + "\"]") as XmlElement;
+                            if (rsRef_dlc_xe != null)
+                            {
+
+                                //
+                                // Group
+                                //
+                                // make group using name of dynamic list reference
+                                // which lets us create more than one rsRef to the same group
+                                Group group = new Group();
+                                group.Name = dl_rr_xe.GetAttribute("name") + "_G";
+                                group.setID(group.Name + ln.Name);
+                                ln.Groups.Add(group);
+
+                                //
+                                // RsRef
+                                //
+                                RsRef rr = new RsRef();
+                                rr.Name = dl_rr_xe.GetAttribute("name");
+
+                                // bounds
+                                XmlElement bounds_min_xe = rsRef_dlc_xe.SelectSingleNode("Bounds/Min") as XmlElement;
+                                XmlElement bounds_max_xe = rsRef_dlc_xe.SelectSingleNode("Bounds/Max") as XmlElement;
+
+                                rr.BB.Min.set_string(
+                                    bounds_min_xe.GetAttribute("x"),
+                                    bounds_min_xe.GetAttribute("y"),
+                                    bounds_min_xe.GetAttribute("z"));
+
+                                rr.BB.Max.set_string(
+                                    bounds_max_xe.GetAttribute("x"),
+                                    bounds_max_xe.GetAttribute("y"),
+                                    bounds_max_xe.GetAttribute("z"));
+
+
+                                // Rotation is never read here, so these refs keep a zero
+                                // rotation and only their translation decides whether a
+                                // TRANSFORM node is emitted.
+                                XmlElement rsref_tranlation_xe = rsRef_dlc_xe.SelectSingleNode("Translation") as XmlElement;
+                                rr.Translation.set_string(
+                                    rsref_tranlation_xe.GetAttribute("x"),
+                                    rsref_tranlation_xe.GetAttribute("y"),
+                                    rsref_tranlation_xe.GetAttribute("z"));
+
+                                // the ref's own layout nodes, read as a room's
+                                ObjectifyLayoutNodes(rsRef_dlc_xe, rr.LayoutNodes);
+
+                                group.RsRefs.Add(rr);
+                            }
+                        }
+                    }
+
+                }
+
+            }
         }
     }
 }
