@@ -167,7 +167,7 @@ namespace TimeCycleEditor
         [PermissionSet(SecurityAction.Demand, Name="FullTrust")]
         public FileMonitor()
         {
-            fwatcher.Path = "X:\\gta5\\build\\dev\\common\\data\\timecycle\\";
+            fwatcher.Path = tcParser.mPath;
             fwatcher.NotifyFilter = NotifyFilters.LastWrite;
             fwatcher.Filter = "*.xml";
             fwatcher.Changed += new FileSystemEventHandler(Changed);
@@ -233,8 +233,8 @@ namespace TimeCycleEditor
     
     public class tcParser
     {
-        //file path of timecycle 
-        static string mPath = "X:\\gta5\\build\\dev\\common\\data\\timecycle\\";
+        //file path of timecycle, also watched by FileMonitor; TIMECYCLE_PATH points it at this machine
+        internal static string mPath = Environment.GetEnvironmentVariable("TIMECYCLE_PATH") ?? "X:\\gta5\\build\\dev\\common\\data\\timecycle\\";
 
         public string[] xmlFiles;
         public List<timecycleContainer> xNodes;

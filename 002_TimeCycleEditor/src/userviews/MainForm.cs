@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+
+namespace TimeCycleEditor.userviews
+{
+    /// <summary>
+    /// The editor's window: loads the time-cycle files of the chosen type, filters them through
+    /// four lists and shows the values in a grid.
+    /// </summary>
+    class MainForm : Form
+    {
+        internal tcParser tcp = new tcParser();
+        private timecycleList mTimecycles;
+        private filters mFilters = new filters();
+        // set while the lists are refilled, so that their selection events wait for the last one
+        private bool mLoading;
+
+        internal ComboBox cbFileType = new ComboBox();
+        internal ListBox lbTimeCycles = new ListBox();
+        internal ListBox lbRegions = new ListBox();
+        internal ListBox lbProperties = new ListBox();
+        internal ListBox lbTimes = new ListBox();
+        internal DataGridView grid = new DataGridView();
+
+        public MainForm()
+        {
+            Text = "Time Cycle Editor";
+            Icon = Properties.Resources.rockstar;
+            Size = new Size(1200, 700);
+
+            cbFileType.DropDownStyle = ComboBoxStyle.DropDownList;
+            cbFileType.Items.AddRange(new object[] { TCFileType.ConsoleFiles, TCFileType.PCFiles });
+            cbFileType.SelectedItem = tcp.TargetType;
+            cbFileType.SelectedIndexChanged += cbFileType_SelectedIndexChanged;
+            FlowLayoutPanel top = new FlowLayoutPanel();
+            top.Dock = DockStyle.Top;
+            top.Height = 30;
+            top.Controls.Add(cbFileType);
+
+            FlowLayoutPanel left = new FlowLayoutPanel();
+            left.Dock = DockStyle.Left;
+            left.Width = 180;
+            left.FlowDirection = FlowDirection.TopDown;
+            string[] captions = { "Timecycles", "Regions", "Properties", "Times" };
+            ListBox[] lists = { lbTimeCycles, lbRegions, lbProperties, lbTimes };
+            for (int i = 0; i < lists.Length; i++)
+            {
+                Label caption = new Label();
+                caption.Text = captions[i];
+                lists[i].SelectionMode = SelectionMode.MultiExtended;
+                lists[i].Width = 170;
+                lists[i].Height = 120;
+                lists[i].SelectedIndexChanged += filter_SelectedIndexChanged;
+                left.Controls.Add(caption);
+                left.Controls.Add(lists[i]);
+            }
+
+            grid.Dock = DockStyle.Fill;
+            grid.AllowUserToAddRows = false;
+            grid.ReadOnly = true;
+            grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+
+            Controls.Add(grid);
+            Controls.Add(left);
+            Controls.Add(top);
+
+            tcp.getFiles();
+            loadLists();
+        }
+
+        private void cbFileType_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            tcp.TargetType = (TCFileType)cbFileType.SelectedItem;
+            tcp.getFiles();
+            loadLists();
+        }
+
+        /// <summary>
+        /// Builds the timecycle list from the loaded containers, refills the four lists with every
+        /// item selected and redraws the grid.
+        /// </summary>
+        private void loadLists()
+        {
+            mTimecycles = new timecycleList();
+            foreach (timecycleContainer tc in tcp.xNodes)
+            {
+                foreach (XElement cycle in tc.xmldata.Elements("cycle"))
+                {
+                    List<timecycleData> regions = new List<timecycleData>();
+                    foreach (XElement region in cycle.Elements("region"))
+                    {
+                        timecycleData data = new timecycleData();
+                        data.region = (string)region.Attribute("name");
+                        foreach (XElement property in region.Elements())
+                        {
+                            data.weatherEntries.Add(new timecycleEntry(property.Name.LocalName, property.Value));
+                        }
+                        regions.Add(data);
+                    }
+                    mTimecycles.weaterData[(string)cycle.Attribute("name")] = regions;
+                }
+            }
+
+            IEnumerable<timecycleData> allData = mTimecycles.weaterData.Values.SelectMany(d => d);
+            mLoading = true;
+            fillList(lbTimeCycles, mTimecycles.weaterData.Keys);
+            fillList(lbRegions, allData.Select(d => d.region).Distinct());
+            fillList(lbProperties, allData.SelectMany(d => d.weatherEntries).Select(en => en.attrName).Distinct());
+            fillList(lbTimes, Enumerable.Range(0, 13));
+            mLoading = false;
+            filter_SelectedIndexChanged(null, null);
+        }
+
+        private void fillList<T>(ListBox lb, IEnumerable<T> items)
+        {
+            lb.Items.Clear();
+            lb.Items.AddRange(items.Cast<object>().ToArray());
+            for (int i = 0; i < lb.Items.Count; i++)
+            {
+                lb.SetSelected(i, true);
+            }
+        }
+
+        private void filter_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (mLoading)
+            {
+                return;
+            }
+            mFilters.clear();
+            mFilters.SelTimeCycles.AddRange(lbTimeCycles.SelectedItems.Cast<string>());
+            mFilters.SelRegions.AddRange(lbRegions.SelectedItems.Cast<string>());
+            mFilters.SelPropertyitems.AddRange(lbProperties.SelectedItems.Cast<string>());
+            mFilters.selectedTimes.AddRange(lbTimes.SelectedItems.Cast<int>());
+            fillGrid();
+        }
+
+        /// <summary>
+        /// One row for each timecycle, region and property that the filters let through, one
+        /// column for each selected time (its Tag); each value cell holds a decimal.
+        /// </summary>
+        private void fillGrid()
+        {
+            grid.Rows.Clear();
+            grid.Columns.Clear();
+            grid.Columns.Add("Timecycle", "Timecycle");
+            grid.Columns.Add("Region", "Region");
+            grid.Columns.Add("Property", "Property");
+            for (int t = 0; t < 13; t++)
+            {
+                if (mFilters.isInselectedTimes(t))
+                {
+                    grid.Columns[grid.Columns.Add(t.ToString(), t.ToString())].Tag = t;
+                }
+            }
+
+            foreach (KeyValuePair<string, List<timecycleData>> tc in mTimecycles.weaterData)
+            {
+                if (!mFilters.isInselectedTimeCycles(tc.Key))
+                    continue;
+                foreach (timecycleData data in tc.Value)
+                {
+                    if (!mFilters.isInselectedRegions(data.region))
+                        continue;
+                    foreach (timecycleEntry entry in data.weatherEntries)
+                    {
+                        if (!mFilters.isInselectedPropertys(entry.attrName))
+                            continue;
+                        DataGridViewRow row = grid.Rows[grid.Rows.Add(tc.Key, data.region, entry.attrName)];
+                        row.Tag = entry;
+                        foreach (DataGridViewColumn col in grid.Columns)
+                        {
+                            // a property with fewer values leaves its later times empty
+                            if (col.Tag is int && (int)col.Tag < entry.attrVals.Count)
+                            {
+                                row.Cells[col.Index].Value = (decimal)entry.attrVals[(int)col.Tag];
+                            }
+                        }
+                    }
+                }
+            }
+        }
+    }
+}
