@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 
@@ -9,13 +10,23 @@ namespace TimeCycleEditor.userviews
 {
     /// <summary>
     /// The editor's window: loads the time-cycle files of the chosen type, filters them through
-    /// four lists and shows the values in a grid.
+    /// four lists, shows the values in a grid, edits them through the popup and saves them; it
+    /// reloads when FileMonitor reports a change.
     /// </summary>
     class MainForm : Form
     {
         internal tcParser tcp = new tcParser();
         private timecycleList mTimecycles;
         private filters mFilters = new filters();
+        // the property element of each entry, where its edits go
+        private Dictionary<timecycleEntry, XElement> mElements = new Dictionary<timecycleEntry, XElement>();
+        private FileMonitor mMonitor = new FileMonitor();
+        // the right-clicked cell, and what Copy took: its value, its row's values by time and
+        // its column's values by row
+        private DataGridViewCell mClickedCell;
+        private object mCopyValue;
+        private Dictionary<int, object> mCopyRow = new Dictionary<int, object>();
+        private List<object> mCopyColumn = new List<object>();
         // set while the lists are refilled, so that their selection events wait for the last one
         private bool mLoading;
 
@@ -25,6 +36,8 @@ namespace TimeCycleEditor.userviews
         internal ListBox lbProperties = new ListBox();
         internal ListBox lbTimes = new ListBox();
         internal DataGridView grid = new DataGridView();
+        internal Button btnSave = new Button();
+        internal DataGridViewColumnSelector selector;
 
         public MainForm()
         {
@@ -40,6 +53,9 @@ namespace TimeCycleEditor.userviews
             top.Dock = DockStyle.Top;
             top.Height = 30;
             top.Controls.Add(cbFileType);
+            btnSave.Text = "Save";
+            btnSave.Click += (s, e) => tcp.SaveFiles();
+            top.Controls.Add(btnSave);
 
             FlowLayoutPanel left = new FlowLayoutPanel();
             left.Dock = DockStyle.Left;
@@ -63,6 +79,10 @@ namespace TimeCycleEditor.userviews
             grid.AllowUserToAddRows = false;
             grid.ReadOnly = true;
             grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+            grid.MouseClick += grid_MouseClick;
+            selector = new DataGridViewColumnSelector(grid);
+            selector.NumericChanged += selector_NumericChanged;
+            selector.CopyPasteClick += selector_CopyPasteClick;
 
             Controls.Add(grid);
             Controls.Add(left);
@@ -70,6 +90,19 @@ namespace TimeCycleEditor.userviews
 
             tcp.getFiles();
             loadLists();
+            mMonitor.onFileUpdated += mMonitor_onFileUpdated;
+            mMonitor.start();
+            FormClosed += (s, e) => mMonitor.stop();
+        }
+
+        private void mMonitor_onFileUpdated(object sender, FileMonitor.FileUpdated e)
+        {
+            // raised on the watcher's thread; the reload runs on the window's
+            BeginInvoke((MethodInvoker)delegate
+            {
+                tcp.UpdateXML(e.XmlfileUpdate);
+                loadLists();
+            });
         }
 
         private void cbFileType_SelectedIndexChanged(object sender, EventArgs e)
@@ -86,6 +119,7 @@ namespace TimeCycleEditor.userviews
         private void loadLists()
         {
             mTimecycles = new timecycleList();
+            mElements.Clear();
             foreach (timecycleContainer tc in tcp.xNodes)
             {
                 foreach (XElement cycle in tc.xmldata.Elements("cycle"))
@@ -97,7 +131,9 @@ namespace TimeCycleEditor.userviews
                         data.region = (string)region.Attribute("name");
                         foreach (XElement property in region.Elements())
                         {
-                            data.weatherEntries.Add(new timecycleEntry(property.Name.LocalName, property.Value));
+                            timecycleEntry entry = new timecycleEntry(property.Name.LocalName, property.Value);
+                            data.weatherEntries.Add(entry);
+                            mElements[entry] = property;
                         }
                         regions.Add(data);
                     }
@@ -182,6 +218,89 @@ namespace TimeCycleEditor.userviews
                         }
                     }
                 }
+            }
+        }
+
+        private void grid_MouseClick(object sender, MouseEventArgs e)
+        {
+            DataGridView.HitTestInfo hit = grid.HitTest(e.X, e.Y);
+            // only value cells open the popup
+            if (e.Button == MouseButtons.Right && hit.Type == DataGridViewHitTestType.Cell
+                && grid[hit.ColumnIndex, hit.RowIndex].Value is decimal)
+            {
+                mClickedCell = grid[hit.ColumnIndex, hit.RowIndex];
+                selector.showCollmenu(e.Location, mClickedCell.Value);
+            }
+        }
+
+        private void selector_NumericChanged(object sender, DataGridViewColumnSelector.ValueChanged e)
+        {
+            setValue(mClickedCell.OwningRow, (int)mClickedCell.OwningColumn.Tag, e.newVal);
+        }
+
+        private void selector_CopyPasteClick(object sender, DataGridViewColumnSelector.CopyPasteEvent e)
+        {
+            List<DataGridViewCell> selected = grid.SelectedCells.Cast<DataGridViewCell>().ToList();
+            List<DataGridViewCell> selectedValues = selected.Where(c => c.OwningColumn.Tag is int).ToList();
+            switch (e.CopyPasteType)
+            {
+                case DataGridViewColumnSelector.CopyPasteMethods.pCopy:
+                    mCopyValue = mClickedCell.Value;
+                    mCopyRow = grid.Columns.Cast<DataGridViewColumn>().Where(col => col.Tag is int)
+                        .ToDictionary(col => (int)col.Tag, col => mClickedCell.OwningRow.Cells[col.Index].Value);
+                    mCopyColumn = grid.Rows.Cast<DataGridViewRow>().Select(row => row.Cells[mClickedCell.ColumnIndex].Value).ToList();
+                    break;
+                case DataGridViewColumnSelector.CopyPasteMethods.pSelection:
+                    foreach (DataGridViewCell cell in selectedValues)
+                    {
+                        setValue(cell.OwningRow, (int)cell.OwningColumn.Tag, mCopyValue);
+                    }
+                    break;
+                case DataGridViewColumnSelector.CopyPasteMethods.PRow:
+                    foreach (DataGridViewRow row in selected.Select(c => c.OwningRow).Distinct())
+                    {
+                        foreach (KeyValuePair<int, object> timeValue in mCopyRow)
+                        {
+                            setValue(row, timeValue.Key, timeValue.Value);
+                        }
+                    }
+                    break;
+                case DataGridViewColumnSelector.CopyPasteMethods.pColumn:
+                    foreach (DataGridViewColumn col in selectedValues.Select(c => c.OwningColumn).Distinct())
+                    {
+                        for (int i = 0; i < mCopyColumn.Count && i < grid.Rows.Count; i++)
+                        {
+                            setValue(grid.Rows[i], (int)col.Tag, mCopyColumn[i]);
+                        }
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Puts a decimal value into the row's entry at time, into that number of its property
+        /// element's text (the rest of the text stays as loaded) and into the grid, and marks its
+        /// container for saving. Nothing copied, an empty cell or a time the entry lacks changes
+        /// nothing.
+        /// </summary>
+        private void setValue(DataGridViewRow row, int time, object value)
+        {
+            timecycleEntry entry = (timecycleEntry)row.Tag;
+            if (!(value is decimal) || time >= entry.attrVals.Count)
+            {
+                return;
+            }
+            entry.attrVals[time] = (double)(decimal)value;
+
+            XElement property = mElements[entry];
+            // the numbers as timecycleEntry splits them
+            int number = 0;
+            property.Value = Regex.Replace(property.Value, @"[^:#\s]+", m => number++ == time ? value.ToString() : m.Value);
+            tcp.xNodes.Single(tc => tc.xmldata == property.AncestorsAndSelf().Last()).needsupdate = true;
+
+            if (grid.Columns.Contains(time.ToString()))
+            {
+                row.Cells[time.ToString()].Value = value;
             }
         }
     }
