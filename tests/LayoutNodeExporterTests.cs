@@ -1,8 +1,6 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -14,9 +12,9 @@ namespace Tests
     {
         /// <summary>
         /// Copies stubs/layout/ to a new folder, points the three settings at it and runs the
-        /// exporter's Main on the copy's source file; returns the export folder.
+        /// exporter's Main on the copy's source file in the given culture; returns the export folder.
         /// </summary>
-        internal static string RunExporter(Action<string> beforeRun)
+        internal static string RunExporter(Action<string> beforeRun, string culture = "")
         {
             string dir = Stubs.Copy("layout");
             string export = Path.Combine(dir, "export") + Path.DirectorySeparatorChar;
@@ -25,9 +23,8 @@ namespace Tests
             Environment.SetEnvironmentVariable("LAYOUT_DYNAMIC_LISTS", Path.Combine(dir, "dynamic_lists.xml"));
             Environment.SetEnvironmentVariable("LAYOUT_EXPORT_PATH", export);
             beforeRun(export);
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-            typeof(LayoutNodeExporter.Program).Assembly.EntryPoint.Invoke(null,
-                new object[] { new[] { Path.Combine(dir, "interior_layout.xml") } });
+            Stubs.InCulture(culture, () => typeof(LayoutNodeExporter.Program).Assembly.EntryPoint.Invoke(null,
+                new object[] { new[] { Path.Combine(dir, "interior_layout.xml") } }));
             return export;
         }
 
@@ -36,10 +33,13 @@ namespace Tests
             return string.Join(",", doc.SelectNodes("/CMiloInterior/" + list + "/Item/Name").Cast<XmlNode>().Select(n => n.InnerText));
         }
 
-        [Fact]
-        public void Export_writes_the_interior_graph_with_nested_and_reused_refs()
+        // a comma-decimal culture reads and writes the same dot-decimal coordinates
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void Export_writes_the_interior_graph_with_nested_and_reused_refs(string culture)
         {
-            string export = RunExporter(e => { });
+            string export = RunExporter(e => { }, culture);
 
             XmlDocument doc = new XmlDocument();
             doc.Load(Path.Combine(export, "int_apartment.xml"));

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 
 namespace Tests
 {
@@ -19,6 +21,24 @@ namespace Tests
             foreach (string f in Directory.GetFiles(Path.Combine(root, "stubs", name)))
                 File.Copy(f, Path.Combine(dir, Path.GetFileName(f)), true);
             return dir;
+        }
+
+        /// <summary>
+        /// Runs action with the thread's culture set to name ("" for the invariant culture), then
+        /// puts the old culture back.
+        /// </summary>
+        public static void InCulture(string name, Action action)
+        {
+            CultureInfo before = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = before;
+            }
         }
     }
 }

@@ -107,10 +107,14 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void Entry_splits_values_at_every_delimiter()
+        // the files' dot-decimal values read the same in a comma-decimal culture
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void Entry_splits_values_at_every_delimiter(string culture)
         {
-            Assert.Equal(new[] { 1.5, 2, 3, 4, 5 }, new timecycleEntry("p", "1.5:2\t3#4  5").attrVals);
+            Stubs.InCulture(culture, () =>
+                Assert.Equal(new[] { 1.5, 2, 3, 4, 5 }, new timecycleEntry("p", "1.5:2\t3#4  5").attrVals));
         }
 
         [Fact]
@@ -151,8 +155,11 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void Save_writes_only_the_edited_number_of_the_edited_file()
+        // a comma-decimal culture writes the edited value with a dot, as the file holds it
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void Save_writes_only_the_edited_number_of_the_edited_file(string culture)
         {
             MainForm form = Open();
             string clear = Path.Combine(Dir, "clear.xml"), rain = Path.Combine(Dir, "rain.xml");
@@ -160,7 +167,7 @@ namespace Tests
             byte[] rainBytes = File.ReadAllBytes(rain);
             try
             {
-                Popup(form, 0, 3, "Update", 9.5m);
+                Stubs.InCulture(culture, () => Popup(form, 0, 3, "Update", 9.5m));
                 form.btnSave.PerformClick();
             }
             finally

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace LayoutNodeExporter
 {
@@ -22,11 +23,11 @@ namespace LayoutNodeExporter
 
         public void set_string(string _x, string _y, string _z)
         {
-            // Double.Parse uses the current culture and throws on empty or malformed text, such as
-            // a missing attribute.
-            x = Double.Parse(_x);
-            y = Double.Parse(_y);
-            z = Double.Parse(_z);
+            // Double.Parse uses the invariant culture, so a dot is the decimal separator, and throws
+            // on empty or malformed text, such as a missing attribute.
+            x = Double.Parse(_x, CultureInfo.InvariantCulture);
+            y = Double.Parse(_y, CultureInfo.InvariantCulture);
+            z = Double.Parse(_z, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

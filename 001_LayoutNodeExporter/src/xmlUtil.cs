@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 namespace LayoutNodeExporter
@@ -71,9 +72,9 @@ namespace LayoutNodeExporter
         public XmlElement addNode_point3(string name, Point3_double p3, XmlElement parent)
         {
             XmlElement xe = addNode(name, parent);
-            xe.SetAttribute("x", p3.x.ToString());
-            xe.SetAttribute("y", p3.y.ToString());
-            xe.SetAttribute("z", p3.z.ToString());
+            xe.SetAttribute("x", p3.x.ToString(CultureInfo.InvariantCulture));
+            xe.SetAttribute("y", p3.y.ToString(CultureInfo.InvariantCulture));
+            xe.SetAttribute("z", p3.z.ToString(CultureInfo.InvariantCulture));
 
             return xe;
         }

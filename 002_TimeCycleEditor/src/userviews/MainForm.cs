@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -293,9 +294,9 @@ namespace TimeCycleEditor.userviews
             entry.attrVals[time] = (double)(decimal)value;
 
             XElement property = mElements[entry];
-            // the numbers as timecycleEntry splits them
+            // the numbers as timecycleEntry splits them, written back with a dot as it reads them
             int number = 0;
-            property.Value = Regex.Replace(property.Value, @"[^:#\s]+", m => number++ == time ? value.ToString() : m.Value);
+            property.Value = Regex.Replace(property.Value, @"[^:#\s]+", m => number++ == time ? ((decimal)value).ToString(CultureInfo.InvariantCulture) : m.Value);
             tcp.xNodes.Single(tc => tc.xmldata == property.AncestorsAndSelf().Last()).needsupdate = true;
 
             if (grid.Columns.Contains(time.ToString()))

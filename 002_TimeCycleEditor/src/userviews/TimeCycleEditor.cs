@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System.Security.Permissions;
@@ -113,11 +114,12 @@ namespace TimeCycleEditor
             char[] delimiterChars = { ':', '\t','#',' '};
             List<double> retlist = new List<double>();
             // RemoveEmptyEntries drops the empty pieces that repeated delimiters leave. "1.5:2  3"
-            // gives 1.5, 2, 3. An empty string gives an empty list.
+            // gives 1.5, 2, 3 with a dot as decimal separator, whatever the machine's culture. An
+            // empty string gives an empty list.
             string[] splittedChars = val.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
             foreach (string cha1 in splittedChars)
             {
-                retlist.Add(Convert.ToDouble(cha1));
+                retlist.Add(Convert.ToDouble(cha1, CultureInfo.InvariantCulture));
             }
                 return retlist;
         }
