@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -101,10 +100,10 @@ namespace LayoutNodeExporter
 
                 xe_transform = x_export.addNode_item(g_transformList_xe);
                 x_export.addNode_value("NodeIndex", getItemIdxFromParent(xe_transform), xe_graphNode);
-                // Coordinates are written with the invariant culture, so the decimal separator is
-                // always a dot, whatever the machine settings.
-                x_export.addNode_point3("Translation", ln.Translation.x.ToString(CultureInfo.InvariantCulture), ln.Translation.y.ToString(CultureInfo.InvariantCulture), ln.Translation.z.ToString(CultureInfo.InvariantCulture), xe_transform);
-                x_export.addNode_point3("Rotation", ln.Rotation.x.ToString(CultureInfo.InvariantCulture), ln.Rotation.y.ToString(CultureInfo.InvariantCulture), ln.Rotation.z.ToString(CultureInfo.InvariantCulture), xe_transform);
+                // the same invariant-culture writer as an RsRef's offset, so the decimal separator
+                // is always a dot, whatever the machine settings
+                x_export.addNode_point3("Translation", ln.Translation, xe_transform);
+                x_export.addNode_point3("Rotation", ln.Rotation, xe_transform);
             }
             
             // layoutNode
