@@ -287,7 +287,7 @@ namespace TimeCycleEditor
                         File.SetAttributes(n.filname, File.GetAttributes(n.filname) & ~FileAttributes.ReadOnly);
                     }
 
-                    savefile(n, 10);
+                    savefile(n, attempts);
                 }
             }
 
