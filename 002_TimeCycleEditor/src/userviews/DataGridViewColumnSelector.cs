@@ -187,7 +187,6 @@ namespace TimeCycleEditor.userviews
 
         private void btn_ok_Click(object sender, EventArgs e)
         {
-            string test = mNumericUpDown.Value.ToString("#0.0000");
             // The event has no null check, so a NumericChanged handler must be attached before
             // Update is clicked or this throws NullReferenceException.
             NumericChanged.Invoke(this,new ValueChanged(mNumericUpDown.Value));
