@@ -119,8 +119,8 @@ namespace TimeCycleEditor.userviews
             copybutton.Font = new Font("Microsoft Sans Serif", 7, FontStyle.Regular, GraphicsUnit.Point, 0);
             copybutton.FlatStyle = FlatStyle.Flat;
             copybutton.Click += CopyButton_Click;
-            var pastehost = new ToolStripControlHost(copybutton);
-            mPopup.Items.Add(pastehost);
+            var copyhost = new ToolStripControlHost(copybutton);
+            mPopup.Items.Add(copyhost);
 
             Button pastebutton = new Button();
             pastebutton.Text = "Paste into Selection";
