@@ -170,7 +170,7 @@ namespace LayoutNodeExporter
             List<XmlElement> thisItemList = new List<XmlElement>();
             XmlElement xe_graphNode;
             XmlElement xe_transform;
-            XmlElement xe_rsRefList;
+            XmlElement xe_rsRef;
             int rr_idx;
 
             int _lnCount;
@@ -202,10 +202,10 @@ namespace LayoutNodeExporter
                     }
                     else
                     {
-                        xe_rsRefList = x_export.addNode_item(g_rsRefList_xe);
-                        x_export.addNode_value("NodeIndex", getItemIdxFromParent(xe_rsRefList), xe_graphNode);
-                        x_export.addNode("Name", xe_rsRefList).InnerText = rsRef.Name;
-                        x_export.addNode("ShopData", xe_rsRefList);
+                        xe_rsRef = x_export.addNode_item(g_rsRefList_xe);
+                        x_export.addNode_value("NodeIndex", getItemIdxFromParent(xe_rsRef), xe_graphNode);
+                        x_export.addNode("Name", xe_rsRef).InnerText = rsRef.Name;
+                        x_export.addNode("ShopData", xe_rsRef);
                     }
                 }
             }
